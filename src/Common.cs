@@ -6,7 +6,7 @@ namespace InstallWizard.SampleWizard
 	//Общие константы и сведения установщика
 	public static class Common
 	{
-		//Код продукта (ProductCode) платформы Mobile SMARTS в Windows Installer
+		//Код продукта (ProductCode) платформы в Windows Installer
 		public const string MOBILE_SMARTS_MSI_PRODUCT_ID = "{238AEE00-1B0F-4EEE-B4C0-10129F97B695}";
 
 		//Имя файла дистрибутива платформы: его сохраняет загрузка и его ищет диалог выбора файла

@@ -207,7 +207,7 @@ namespace InstallWizard.Tests
 		{
 			RegisterPlatform("3.0.0.0");
 			File.WriteAllText("updates.txt", "Platform=3.1.0.0\n");
-			File.WriteAllText(Common.appMobileSmartsFile, "ProductCode=" + Common.MOBILE_SMARTS_MSI_PRODUCT_ID + "\nProductName=Mobile SMARTS\nProductVersion=3.1.0.0\n");
+			File.WriteAllText(Common.appMobileSmartsFile, "ProductCode=" + Common.MOBILE_SMARTS_MSI_PRODUCT_ID + "\nProductName=Платформа\nProductVersion=3.1.0.0\n");
 			StartOnInstallType();
 			Get<RadioButton>("radioInstallTypeServer").Checked = true;
 			Answer(DialogResult.Yes);
