@@ -376,7 +376,10 @@ namespace InstallWizard.SampleWizard
 		{
 			try
 			{
-				_installMSKonfa(Common.EGAISKonfa);
+				if (!_installMSKonfa(Common.EGAISKonfa))
+				{
+					throw new InvalidOperationException();
+				}
 			}
 			catch (Exception ex)
 			{

@@ -250,7 +250,11 @@ namespace InstallWizard.Controls
 					return;
 				}
 			}
-			this.ParentForm.Close();
+			//Обработчик Finish мог уже закрыть форму
+			if (this.ParentForm != null)
+			{
+				this.ParentForm.Close();
+			}
 		}
 
 		private void buttonHelp_Click(object sender, EventArgs e)

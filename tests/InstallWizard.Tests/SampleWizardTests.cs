@@ -116,7 +116,7 @@ namespace InstallWizard.Tests
 		}
 
 		//Отвечает на следующий модальный диалог: вопрос или выбор файла
-		static void Answer(DialogResult result)
+		static Timer Answer(DialogResult result)
 		{
 			Timer timer = new Timer();
 			timer.Interval = 100;
@@ -133,6 +133,7 @@ namespace InstallWizard.Tests
 				}
 			};
 			timer.Start();
+			return timer;
 		}
 
 		[Fact]
@@ -250,6 +251,31 @@ namespace InstallWizard.Tests
 			Until(() => File.Exists("EGAISKonfa.log") && BrowserGot(PDF) && BrowserGot(VENDOR_PAGE));
 			Assert.Equal("EGAIS newappmode=RemoteServer", File.ReadAllText("EGAISKonfa.log").Trim());
 			Assert.True(File.Exists(Path.GetTempPath() + PDF));
+		}
+
+		[Fact]
+		public void FinishShowsErrorWhenTemplateInstallerFails()
+		{
+			//на месте файла установщика шаблона - папка: его нельзя извлечь
+			string file = Path.GetTempPath() + Common.EGAISKonfa;
+			File.Delete(file);
+			Directory.CreateDirectory(file);
+			try
+			{
+				RegisterPlatform("3.0.0.0");
+				StartOnInstallType();
+				Get<RadioButton>("radioInstallTypeClient").Checked = true;
+				Click("Далее >");
+				Timer error = Answer(DialogResult.OK);
+				Click("OK");
+				Assert.False(error.Enabled);
+				Assert.True(form.IsDisposed);
+				Assert.False(File.Exists("EGAISKonfa.log"));
+			}
+			finally
+			{
+				Directory.Delete(file);
+			}
 		}
 
 		[Fact]
